@@ -32,12 +32,8 @@ namespace TouchCenter
         public IconExtractor(string fileName)
         {
             data = File.ReadAllBytes(fileName);
-            if (data.Length < 64 || data[0] != 'M' || data[1] != 'Z')
-            {
-                throw new InvalidDataException("不是程序文件！\r\nNot a program file!");
-            }
-            int pe = BitConverter.ToInt32(data, 0x3C);
-            if (pe < 0 || pe + 24 > data.Length || BitConverter.ToUInt32(data, pe) != 0x00004550)
+            int pe = data.Length < 64 ? -1 : BitConverter.ToInt32(data, 0x3C);
+            if (pe < 0 || data[0] != 'M' || data[1] != 'Z' || pe + 24 > data.Length || BitConverter.ToUInt32(data, pe) != 0x00004550)
             {
                 throw new InvalidDataException("不是程序文件！\r\nNot a program file!");
             }
