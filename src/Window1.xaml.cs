@@ -298,8 +298,8 @@ namespace TouchBar
                 }
                 catch(Exception)
                 {
-                    // Resolved relative to the working directory, two levels up.
-                    ico = new Icon(@"..\..\ico.ico");
+                    // The program's icon, copied beside it and read from the working directory.
+                    ico = new Icon(@".\ico.ico");
                 }         
 
                 IntPtr ip = ico.ToBitmap().GetHbitmap();
@@ -584,7 +584,7 @@ namespace TouchBar
                     // Add_Exit widened the window by one slot, so Left moves back half a slot to
                     // stay centred.
                     this.Left -= Button_Width;
-                    list.Add(path);
+                    list.Insert((int)image.DataContext - 1, path);
                     // Appends instead of rebuilding. When tmp is empty the leading CRLF yields a
                     // blank first line, which the loader's Trim and RemoveAll discard.
                     tmp = tmp + "\r\n" + path;
