@@ -59,7 +59,7 @@ namespace TouchBar
 
         private ImageSourceConverter isc = new ImageSourceConverter();
 
-        private string tmp = string.Empty;
+        private string text = string.Empty;
 
         public Window1()
         {
@@ -87,10 +87,10 @@ namespace TouchBar
             StreamReader sr;
             try
             {
-                // The list file is read as UTF-16 (Encoding.Unicode). If reading fails, tmp stays
+                // The list file is read as UTF-16 (Encoding.Unicode). If reading fails, text stays
                 // empty and the dock shows only the side panel and exit buttons.
                 sr = new StreamReader(@".\touchbar.txt", Encoding.Unicode);
-                tmp = sr.ReadToEnd();
+                text = sr.ReadToEnd();
                 sr.Close();
             }
             catch (Exception)
@@ -101,7 +101,7 @@ namespace TouchBar
 
             // Splitting on both '\r' and '\n' leaves an empty string inside each CRLF pair;
             // RemoveAll drops those and any blank lines.
-            list = new List<string>(tmp.Trim().Split(new char[] { '\r', '\n' }));
+            list = new List<string>(text.Trim().Split(new char[] { '\r', '\n' }));
             list.RemoveAll(IsEmpty);
             // There is one slot per 80 pixels of screen width. On a 1920-wide screen 1920/80 = 24,
             // so up to 23 entries show in full and longer lists show only their first 23. The rest
@@ -420,17 +420,17 @@ namespace TouchBar
 
             // list has no side panel entry, so panel index k maps to list index k - 1.
             list.RemoveAt(index - 1);
-            tmp = string.Empty;
+            text = string.Empty;
             // The whole file is rebuilt from list, one CRLF-terminated path per line, so entries
             // hidden by the screen limit are kept.
             for (int i = 0; i < list.Count; i++)
             {
-                tmp += list[i] + "\r\n";
+                text += list[i] + "\r\n";
             }
             try
             {
                 StreamWriter sw = new StreamWriter(@".\touchbar.txt", false, Encoding.Unicode);
-                sw.Write(tmp);
+                sw.Write(text);
                 sw.Flush();
                 sw.Close();
             }
@@ -585,11 +585,11 @@ namespace TouchBar
                     // stay centred.
                     this.Left -= Button_Width;
                     list.Insert((int)image.DataContext - 1, path);
-                    // Appends instead of rebuilding. When tmp is empty the leading CRLF yields a
+                    // Appends instead of rebuilding. When text is empty the leading CRLF yields a
                     // blank first line, which the loader's Trim and RemoveAll discard.
-                    tmp = tmp + "\r\n" + path;
+                    text = text + "\r\n" + path;
                     StreamWriter sw = new StreamWriter(@".\touchbar.txt", false, Encoding.Unicode);
-                    sw.Write(tmp);
+                    sw.Write(text);
                     sw.Flush();
                     sw.Close();
                 }
