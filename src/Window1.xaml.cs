@@ -283,16 +283,16 @@ namespace TouchBar
                     IconExtractor extractor = new IconExtractor(path);
                     ico = extractor.GetIcon(0);
                     Icon[] icons = IconExtractor.SplitIcon(ico);
-                    MemoryStream eT = new MemoryStream();
-                    ico.Save(eT);
-                    long size = eT.Length;
+                    MemoryStream saved = new MemoryStream();
+                    ico.Save(saved);
+                    long size = saved.Length;
                     for (int j = 0; j < icons.Length; j++)
                     {
-                        icons[j].Save(eT);
-                        if (icons[j].Width >= ico.Width && icons[j].Width <= 128 && eT.Length > size)
+                        icons[j].Save(saved);
+                        if (icons[j].Width >= ico.Width && icons[j].Width <= 128 && saved.Length > size)
                         {
                             ico = icons[j];
-                            size = eT.Length;
+                            size = saved.Length;
                         }
                     }
                 }
@@ -523,16 +523,16 @@ namespace TouchBar
                     IconExtractor extractor = new IconExtractor(path);
                     ico = extractor.GetIcon(0);
                     Icon[] icons = IconExtractor.SplitIcon(ico);
-                    MemoryStream eT = new MemoryStream();
-                    ico.Save(eT);
-                    long size = eT.Length;
+                    MemoryStream saved = new MemoryStream();
+                    ico.Save(saved);
+                    long size = saved.Length;
                     for (int j = 0; j < icons.Length; j++)
                     {
-                        icons[j].Save(eT);
-                        if (icons[j].Width >= ico.Width && icons[j].Width <= 128 && eT.Length > size)
+                        icons[j].Save(saved);
+                        if (icons[j].Width >= ico.Width && icons[j].Width <= 128 && saved.Length > size)
                         {
                             ico = icons[j];
-                            size = eT.Length;
+                            size = saved.Length;
                         }
                     }            
 
