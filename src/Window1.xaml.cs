@@ -52,7 +52,7 @@ namespace TouchBar
 
         private List<string> list;
         private TouchCenter.MainWindow mainWindow;
-        private SideBar.Window1 w1;
+        private SideBar.Window1 sideBar;
 
         private Grid grid_left = new Grid();
         private Grid grid_right = new Grid();
@@ -213,9 +213,9 @@ namespace TouchBar
 
         private void Exit_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (w1 != null)
+            if (sideBar != null)
             {
-                w1.Close();
+                sideBar.Close();
             }
             this.Close();
         }
@@ -226,25 +226,25 @@ namespace TouchBar
         /// </summary>
         private void SideBar_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (w1 == null)
+            if (sideBar == null)
             {
                 Progress.Window1 p = new Progress.Window1();
                 p.Title = "Loading...";
                 p.ShowInTaskbar = false;
                 p.Show();
 
-                w1 = new SideBar.Window1();
-                w1.Show();
+                sideBar = new SideBar.Window1();
+                sideBar.Show();
                 p.Close();
             }
             else
             {
-                if (w1.mainWindow != null)
+                if (sideBar.mainWindow != null)
                 {
-                    w1.mainWindow.Close();
+                    sideBar.mainWindow.Close();
                 }
-                w1.Close();
-                w1 = null;
+                sideBar.Close();
+                sideBar = null;
             }
         }
 
