@@ -496,11 +496,9 @@ namespace TouchBar
             try
             {
                 // FileNameW with autoconversion gives the dropped paths as a string array, and
-                // only the first is used. obj.ToString() throws when the drop carries no file
-                // name, which lands in the catch.
-                object obj = e.Data.GetData("FileNameW", true);
-                obj.ToString();
-                string path = ((string[])obj)[0].ToString();
+                // only the first is used. A drop with no file name gives null, and indexing it
+                // throws into the catch.
+                string path = ((string[])e.Data.GetData("FileNameW", true))[0];
                 // The suffix check is case-sensitive; anything else is ignored without a message.
                 if (path.EndsWith("exe"))
                 {
